@@ -1,0 +1,9 @@
+namespace Valnotia.Systems.Advantage
+{
+    /// <summary>
+    /// Empty placeholder class.
+    /// </summary>
+    class AdvantageDatabase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+/*
+ * Declares the internal Database class, which has no members.
+ */
+namespace Valnotia.Systems.CTree
+{
+    internal class Database
+    {
+    }
+}

@@ -1,0 +1,11 @@
+ 
+
+namespace Valnotia.Systems.MySql
+{
+    /// <summary>
+    /// Empty placeholder class.
+    /// </summary>
+    class Credential
+    {
+    }
+}

@@ -1,0 +1,10 @@
+ 
+namespace Valnotia.Systems.MySql.Internal
+{
+    /// <summary>
+    /// Empty placeholder class.
+    /// </summary>
+    class Validation
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using Devart.Data.PostgreSql;
+using Valnotia.Systems.Postgres.Internal;
+
+
+namespace Valnotia.Systems.Postgres
+{
+    /// <summary>
+    /// Empty placeholder class.
+    /// </summary>
+    class General
+    {
+    }
+}

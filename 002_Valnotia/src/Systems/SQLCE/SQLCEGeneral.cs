@@ -1,0 +1,34 @@
+using System.Data.SqlServerCe;
+using System.Data.Common;
+using System.Security.AccessControl;
+
+namespace Valnotia.Systems.SQLCE
+{
+    /// <summary>
+    /// Connection checks for SQL Server Compact databases.
+    /// </summary>
+    public class SQLCEGeneral
+    {
+        #region METHODS
+
+        public static DBError SQLCECheckConnection(IConnectDb credential, out bool CanConnect)
+        {
+            CanConnect = false;
+
+            DBError error = ValidationConsts.IsCredentialValid(credential, DBSystem.SQL_CE);
+            if (error.ErrorOccured == true)
+                return error;
+
+            bool Exists = false;
+            error = SQLCEDatabase.DatabaseExists(credential, out Exists);
+            // Returns null when the database exists, and CanConnect is never set to true; callers
+            // must handle a null result.
+            if (Exists == false)
+                return error;
+            else
+                return null;
+        }
+
+        #endregion
+    }
+}
