@@ -2,7 +2,6 @@ using System.Linq;
 using System.Data.SqlServerCe;
 using System.Data.SqlClient;
 using Microsoft.Win32;
-using Devart.Data.PostgreSql;
 using Valnotia.Internal;
 
 namespace Valnotia

@@ -5,7 +5,6 @@ using System.Data.SqlServerCe;
 
 using Valnotia.Systems.MySql;
 using Valnotia.Systems.MySql.Internal;
-using Valnotia.Systems.MySql.DestroyOrCreateStructures;
 
 
 using Valnotia.Systems.Postgres;
@@ -17,7 +16,6 @@ using Valnotia.Systems.Advantage;
 using Valnotia.Systems.Advantage.Internal;
 
 using Valnotia.Systems.SQLServer;
-using Valnotia.Systems.SQLCE.Internal;
 
 namespace Valnotia
 {
@@ -125,7 +123,7 @@ namespace Valnotia
         private DBError InstallDatabase(InstallOrUpdateType type)
         {
             DBError sdError = new DBError();
-            if ((type == InstallOrUpdateType.TABLES || type == InstallOrUpdateType.AllIfNeedBe) &&
+            if ((type == InstallOrUpdateType.TABLES || type == InstallOrUpdateType.ALL_IF_EXISTS) &&
                 _TableScripts != null)
                 sdError = ExecuteSpecificMySQLCommandsTypesInSQLScripts(null, _TableScripts);
 
@@ -133,7 +131,7 @@ namespace Valnotia
                 return sdError;
             else
             {
-                if ((type == InstallOrUpdateType.VIEWS || type == InstallOrUpdateType.AllIfNeedBe) &&
+                if ((type == InstallOrUpdateType.VIEWS || type == InstallOrUpdateType.ALL_IF_EXISTS) &&
                     _ViewScripts != null)
                     sdError = ExecuteSpecificMySQLCommandsTypesInSQLScripts(null, _ViewScripts);
                 if (sdError.ErrorOccured)
@@ -142,7 +140,7 @@ namespace Valnotia
                 {
                     // Procedure scripts run for VIEWS or AllIfNeedBe; TABLES alone runs only the
                     // table scripts.
-                    if ((type == InstallOrUpdateType.VIEWS || type == InstallOrUpdateType.AllIfNeedBe) &&
+                    if ((type == InstallOrUpdateType.VIEWS || type == InstallOrUpdateType.ALL_IF_EXISTS) &&
                         _SprocScripts != null)
                         sdError = ExecuteSpecificMySQLCommandsTypesInSQLScripts(null, _SprocScripts);
                     if (sdError.ErrorOccured)
@@ -156,7 +154,7 @@ namespace Valnotia
         private DBError UpdateDatabase(InstallOrUpdateType type)
         {
             DBError sdError = new DBError();
-            if ((type == InstallOrUpdateType.TABLES || type == InstallOrUpdateType.AllIfNeedBe) &&
+            if ((type == InstallOrUpdateType.TABLES || type == InstallOrUpdateType.ALL_IF_EXISTS) &&
                 _TableScripts != null)
                 sdError = ExecuteSpecificMySQLCommandsTypesInSQLScripts(null, _TableScripts);
 
@@ -164,7 +162,7 @@ namespace Valnotia
                 return sdError;
             else
             {
-                if ((type == InstallOrUpdateType.VIEWS || type == InstallOrUpdateType.AllIfNeedBe) &&
+                if ((type == InstallOrUpdateType.VIEWS || type == InstallOrUpdateType.ALL_IF_EXISTS) &&
                     _ViewScripts != null)
                     sdError = ExecuteSpecificMySQLCommandsTypesInSQLScripts(null, _ViewScripts);
                 if (sdError.ErrorOccured)
@@ -172,7 +170,7 @@ namespace Valnotia
                 else
                 {
                     // Procedure scripts run for VIEWS or AllIfNeedBe, as in the install path.
-                    if ((type == InstallOrUpdateType.VIEWS || type == InstallOrUpdateType.AllIfNeedBe) &&
+                    if ((type == InstallOrUpdateType.VIEWS || type == InstallOrUpdateType.ALL_IF_EXISTS) &&
                         _SprocScripts != null)
                         sdError = ExecuteSpecificMySQLCommandsTypesInSQLScripts(null, _SprocScripts);
                     if (sdError.ErrorOccured)
@@ -210,7 +208,7 @@ namespace Valnotia
 
         private bool GetCommandsAndIdentifiersFromSqlScript(string VALNOTRA_Script, out MySQLCommand[] commands, out MySQLIdentifier[] identifiers)
         {
-            string[] resource = DBResources.Read_VALNOTRA_Script(this._uniqueName, VALNOTRA_Script);
+            string[] resource = DBResources.Read_FRLCS_Script(this._uniqueName, VALNOTRA_Script);
             SQLParser.ParseSQLScriptForMySQLCommandsAndIdentifiers(resource, out commands, out identifiers);
             // Both arrays must be non-null and non-empty for the script to count as usable.
             return commands != null && identifiers != null && commands.Length > 0 && identifiers.Length > 0;

@@ -30,7 +30,7 @@ namespace Valnotia
     /// <summary>
     /// The DBRetVal class houses the return value from a Query, Procedure, Step or a Transaction.
     /// </summary>
-    public class DBRetVal
+    public partial class DBRetVal
     {
         #region Members
         /// <summary>

@@ -129,7 +129,7 @@ namespace Valnotia
     }
 
     /// <remarks>Once Constructed RetVal variables cannot be changed</remarks>
-    public class DBRetVal : DBError
+    public partial class DBRetVal : DBError
     {
         #region CONSTANTS
 

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Devart.Data.PostgreSql;
 
 /// <summary>
 /// This is the namespace that holds the interface(s) for all database engines.

@@ -1,5 +1,4 @@
 using System;
-using Devart.Data.PostgreSql;
 
 /// <summary>
 /// This is the namespace that holds the interface(s) for all database engines.

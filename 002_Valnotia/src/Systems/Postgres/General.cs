@@ -1,4 +1,3 @@
-using Devart.Data.PostgreSql;
 using Valnotia.Systems.Postgres.Internal;
 
 

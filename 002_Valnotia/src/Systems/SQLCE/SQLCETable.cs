@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 
+using Valnotia.Systems.SQLServer;
+
 namespace Valnotia.Systems.SQLCE
 {
     /// <summary>

@@ -51,7 +51,7 @@ namespace Valnotia.Systems.Postgres.Internal
         /// returns false at the first character not found. An empty string yields true. For example
         /// 'srv-01' passes the server set, while 'a*b' fails on '*'.
         /// </summary>
-        static bool ContainsOnlyLegalChars(string TextToEvaluate, string TextToEvaluateWith)
+        internal static bool ContainsOnlyLegalChars(string TextToEvaluate, string TextToEvaluateWith)
         {
             char[] arrChars = TextToEvaluate.ToCharArray();
             for (int i = 0; i < arrChars.Length; i++)
