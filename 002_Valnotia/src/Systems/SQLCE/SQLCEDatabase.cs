@@ -49,7 +49,7 @@ namespace Valnotia.Systems.SQLCE
             if (!Directory.Exists(strPth)) Directory.CreateDirectory(strPth);
 
             bool bExist = false;
-            dbErr = DatabaseExists(credential, out bExist);
+            DatabaseExists(credential, out bExist);
             // Creation runs only when no file is found, so an existing file is left untouched and
             // never recreated.
             if (!bExist)
@@ -93,7 +93,7 @@ namespace Valnotia.Systems.SQLCE
 
 
             bool bExistDest = false;
-            dbErr = DatabaseExists(DestinationCredential, out bExistDest);
+            DatabaseExists(DestinationCredential, out bExistDest);
             // File.Copy is called without the overwrite flag, so an existing destination would
             // make it throw; this check turns that case into a named error instead.
             if (bExistDest) return DBError.Create("Destination Credential Database already exists");

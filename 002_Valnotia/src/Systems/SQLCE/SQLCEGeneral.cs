@@ -21,12 +21,8 @@ namespace Valnotia.Systems.SQLCE
 
             bool Exists = false;
             error = SQLCEDatabase.DatabaseExists(credential, out Exists);
-            // Returns null when the database exists, and CanConnect is never set to true; callers
-            // must handle a null result.
-            if (Exists == false)
-                return error;
-            else
-                return null;
+            CanConnect = Exists;
+            return error;
         }
 
         #endregion

@@ -38,7 +38,7 @@ namespace Valnotia.Systems.SQLServer
                 return DBError.Create("TableName is null");
             else if (strTableName.Length < 1 || strTableName.Length > 52)
                 return DBError.Create("TableName length is invalid");
-            else if (ValidationConsts.ContainsOnlyLegalChars(strTableName, "0123456789 -_") == false)
+            else if (ValidationConsts.ContainsOnlyLegalChars(strTableName, "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789 -_") == false)
                 return DBError.Create("TableName contains illegal characters");
 
             return new DBError();
