@@ -138,9 +138,9 @@ namespace Valnotia
                     return sdError;
                 else
                 {
-                    // Procedure scripts run for VIEWS or AllIfNeedBe; TABLES alone runs only the
+                    // Procedure scripts run for SPROCS or ALL_IF_EXISTS; TABLES alone runs only the
                     // table scripts.
-                    if ((type == InstallOrUpdateType.VIEWS || type == InstallOrUpdateType.ALL_IF_EXISTS) &&
+                    if ((type == InstallOrUpdateType.SPROCS || type == InstallOrUpdateType.ALL_IF_EXISTS) &&
                         _SprocScripts != null)
                         sdError = ExecuteSpecificMySQLCommandsTypesInSQLScripts(null, _SprocScripts);
                     if (sdError.ErrorOccured)
@@ -169,8 +169,8 @@ namespace Valnotia
                     return sdError;
                 else
                 {
-                    // Procedure scripts run for VIEWS or AllIfNeedBe, as in the install path.
-                    if ((type == InstallOrUpdateType.VIEWS || type == InstallOrUpdateType.ALL_IF_EXISTS) &&
+                    // Procedure scripts run for SPROCS or ALL_IF_EXISTS, as in the install path.
+                    if ((type == InstallOrUpdateType.SPROCS || type == InstallOrUpdateType.ALL_IF_EXISTS) &&
                         _SprocScripts != null)
                         sdError = ExecuteSpecificMySQLCommandsTypesInSQLScripts(null, _SprocScripts);
                     if (sdError.ErrorOccured)
@@ -199,8 +199,10 @@ namespace Valnotia
                 // Execute an block commands found in a particular resource VALNOTRA_File;
                 // Note a block of commands can have more than 1 commands inside it
                 DBError e = commands[0].ExecuteScriptBlock(this._DBCredential);
+                if (e.ErrorOccured)
+                    return e;
             }
-            // The result of each block is not collected, so this always reports success.
+            // Every block ran without an error.
             return new DBError();
         }
 

@@ -1,0 +1,10 @@
+--$[SCRIPTID][OrderAudit]
+--$[SCRIPTVERSION][1.0.0]
+--#[CREATE][1.0.0]
+CREATE TABLE OrderAudit (OrderId INTEGER)
+GO
+CREATE TRIGGER OrderAuditInsert AFTER INSERT ON Orders
+BEGIN
+INSERT INTO OrderAudit (OrderId) VALUES (NEW.Id);
+END
+--#
