@@ -318,7 +318,7 @@ namespace Valnotia.Systems.SQLServer
             // The local registry is only read when network enumeration finds no valid names.
             if (servers.Count == 0)
             {
-                string installedInstances = RegKey.GetKey<string>(HKEYRoot.LocalMachine, "Microsoft\\Microsoft SQL Server", "InstalledInstances", string.Empty);
+                string installedInstances = RegKey.GetKey<string>(HKEYRoot.LocalMachine, "SOFTWARE\\Microsoft\\Microsoft SQL Server", "InstalledInstances", string.Empty);
                 if (!string.IsNullOrEmpty(installedInstances))
                 {
                     string hostName = Dns.GetHostName();

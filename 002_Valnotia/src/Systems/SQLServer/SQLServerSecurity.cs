@@ -580,14 +580,12 @@ namespace Valnotia.Systems.SQLServer
                 if (databasePermissions[i] == SQLServerDatabasePermission.BACKUP_DATABASE && !bIsMasterDB)
                     continue;
 
-                sSQL += SQLServerDatabasePermission_ToString(databasePermissions[i]);
-                // The separator rule compares against the last position of the input array, not
-                // the last permission actually written, so it depends on which entries were
-                // skipped above.
-                bool bLast = i == (databasePermissions.Length - 1);
-
-                if (!bLast)
+                // A comma goes before every permission written but the first, so a skipped
+                // entry leaves no stray comma.
+                if (sSQL != Action.ToString() + " ")
                     sSQL += ",";
+
+                sSQL += SQLServerDatabasePermission_ToString(databasePermissions[i]);
             }
 
             // REVOKE takes its principal after FROM, while GRANT and DENY take it after TO; the

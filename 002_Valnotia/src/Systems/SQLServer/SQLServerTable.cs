@@ -219,9 +219,9 @@ namespace Valnotia.Systems.SQLServer
                     string sql = string.Format("SELECT [name] FROM sys.Tables WHERE [name]='{0}' ORDER BY [name]", TableName.Replace("'", "''"));
                     DB db = DB.Create(credential);
                     DBRetVal dbr = db.ExecuteScalar(sql);
-                    // Existence is taken as the inverse of dbr.IsValid, so it depends on what
-                    // IsValid reports for a scalar query.
-                    bExists = !dbr.IsValid;
+                    // Existence is taken from IsValid, so no matching row or a query error gives
+                    // false.
+                    bExists = dbr.IsValid;
                     return dbr;
                 }
             }
