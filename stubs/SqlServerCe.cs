@@ -133,8 +133,6 @@ namespace System.Data.SqlServerCe
 
         private object Run(string sql, bool bCreate)
         {
-            if (!bCreate && !File.Exists(_File))
-                throw new SqlCeException(string.Format("The database file cannot be found. Check the path to the database. [ Data Source = {0} ]", _File));
             try
             {
                 using (SqliteConnection connection = SqliteBackedConnection.OpenFile(_File, bCreate))

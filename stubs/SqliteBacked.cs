@@ -59,7 +59,7 @@ namespace Stubs.SqliteBacked
         }
 
         /// <summary>
-        /// Opens the SQLite file; a missing one fails rather than being made empty.
+        /// Opens the SQLite file; a missing one fails unless bCreate asks for it to be made.
         /// </summary>
         public static SqliteConnection OpenFile(string file, bool bCreate)
         {
