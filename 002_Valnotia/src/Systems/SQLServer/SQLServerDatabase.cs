@@ -203,7 +203,7 @@ namespace Valnotia.Systems.SQLServer
             // Stops at the first failing table and returns its error, leaving tables already
             // altered as they are. With no tables the loop is skipped and a new DBRetVal is
             // returned.
-            foreach(string tableName in strTablesList)
+            foreach(string tableName in strTablesList ?? new string[0])
             {
                 // EscapeIdentifier doubles ']', so a table named 'a]b' becomes [a]]b].
                 string strCmd = string.Format("ALTER TABLE [{0}] {1} TRIGGER ALL", EscapeIdentifier(tableName), ((bEnable) ? "ENABLE" : "DISABLE") );

@@ -108,9 +108,9 @@ namespace Valnotia.Systems.SQLServer
             if (roleErr.ErrorOccured)
                 return roleErr;
 
-            // Reached only when LoginRoles succeeded, so roles is non-null here; an empty array
-            // gives false.
-            IsAdmin = roles.Contains(SQLServerRole.sysadmin);
+            // Reached only when LoginRoles succeeded; roles is null when the login has no fixed
+            // server role, which gives false.
+            IsAdmin = roles != null && roles.Contains(SQLServerRole.sysadmin);
             return roleErr;
         }
 
@@ -270,9 +270,9 @@ namespace Valnotia.Systems.SQLServer
             //ownership is only changed if the login isn't already the owner
             bool bDBOwnerRequired = true;
             string[] others;
-            // The ownership lookup goes through a credential without a database, so the comparison
-            // below uses the database name from the original credential.
-            DBError err = DatabasesOwnedByLogin(credential.DBMS.WithoutDatabase(), LoginName, out others);
+            // The ownership lookup reads sys.databases, which is server-wide, so it takes the
+            // credential as it is; the comparison below uses the credential's database name.
+            DBError err = DatabasesOwnedByLogin(credential, LoginName, out others);
 
             if (!err.ErrorOccured && others != null)
             {
