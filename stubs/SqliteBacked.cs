@@ -107,7 +107,45 @@ namespace Stubs.SqliteBacked
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
-            throw new NotSupportedException();
+            if (_Inner == null)
+                throw new InvalidOperationException("The connection is not open.");
+            return new SqliteBackedTransaction(this, _Inner.BeginTransaction());
+        }
+    }
+
+    /// <summary>
+    /// SQLite's own transaction on the open file, which every command of the connection runs in;
+    /// disposed uncommitted, it rolls back.
+    /// </summary>
+    public class SqliteBackedTransaction : DbTransaction
+    {
+        private readonly DbConnection _Connection;
+        private readonly SqliteTransaction _Inner;
+
+        internal SqliteBackedTransaction(DbConnection connection, SqliteTransaction inner)
+        {
+            _Connection = connection;
+            _Inner = inner;
+        }
+
+        protected override DbConnection DbConnection { get { return _Connection; } }
+        public override IsolationLevel IsolationLevel { get { return _Inner.IsolationLevel; } }
+
+        public override void Commit()
+        {
+            _Inner.Commit();
+        }
+
+        public override void Rollback()
+        {
+            _Inner.Rollback();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                _Inner.Dispose();
+            base.Dispose(disposing);
         }
     }
 

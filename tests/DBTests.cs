@@ -144,16 +144,18 @@ namespace Valnotia.Tests
         }
 
         [Fact]
-        public void StartTransaction_StopsAtTheFirstError()
+        public void StartTransaction_StopsAtTheFirstError_AndRollsBackEarlierSteps()
         {
             bool bLaterStepRan = false;
             DBRetVal ret = _DB.StartTransaction(new TransactionStep[] {
+                (prev, db) => db.ExecuteNonQuery("DELETE FROM MWPAT WHERE Chart = @chart", Chart("A1")),
                 (prev, db) => db.ExecuteNonQuery("DELETE FROM NoSuchTable"),
                 (prev, db) => { bLaterStepRan = true; return prev; }
             });
 
             Assert.True(ret.ErrorOccured);
             Assert.False(bLaterStepRan);
+            Assert.Equal("3", _DB.ExecuteScalar("SELECT COUNT(*) FROM MWPAT").GetScalarRetVal());
         }
 
         [Fact]

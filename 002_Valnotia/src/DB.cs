@@ -5,7 +5,7 @@
  * command and closes everything through using blocks, so no connection lives between calls.
  * Results go into a DBRetVal, and any exception from opening to executing is turned into an error
  * DBRetVal by DBMS.CreateErrorDBRetVal rather than thrown. StartTransaction chains caller-supplied
- * steps that stop at the first error.
+ * steps on one connection and transaction, which stop at the first error and are rolled back.
  */
 using System;
 using System.Data;
@@ -37,6 +37,7 @@ namespace Valnotia
         /// </summary>
         private IConnectDb _ConnectionStrObj = null;
         private DbConnection _DbConnection = null;
+        private DbTransaction _DbTransaction = null;
 
         /// <summary>
         /// Constructor with connection parameter.
@@ -56,6 +57,7 @@ namespace Valnotia
         {
             if (dbConnection == null)
                 throw new Exception("Invalid Connection Passed in.");
+            _DbConnection = dbConnection;
         }
 
 
@@ -74,12 +76,15 @@ namespace Valnotia
             {
                 // CreateDbConnection picks the provider connection class for DBType. Disposing at
                 // the end of the using block closes the connection even when the command throws.
-                using (DbConnection _DbConnection = DBMS.CreateDbConnection(_ConnectionStrObj.DBType, _ConnectionStrObj.ConnectionString))
+                // A step of StartTransaction instead runs on the shared open connection and its
+                // transaction, which it leaves open for the next step.
+                using (DbConnection _DbConnection = (this._DbConnection == null) ? DBMS.CreateDbConnection(_ConnectionStrObj.DBType, _ConnectionStrObj.ConnectionString) : null)
                 {
-                    _DbConnection.Open();
+                    if (_DbConnection != null) _DbConnection.Open();
 
-                    using (DbCommand _DbCmd = _DbConnection.CreateCommand())
+                    using (DbCommand _DbCmd = (_DbConnection ?? this._DbConnection).CreateCommand())
                     {
+                        _DbCmd.Transaction = _DbTransaction;
                         _DbCmd.CommandText = SqlCommandText;
 
                         if (_ConnectionStrObj.SupportsTimeouts)
@@ -114,12 +119,13 @@ namespace Valnotia
 
             try
             {
-                using (DbConnection _DbConnection = DBMS.CreateDbConnection(_ConnectionStrObj.DBType, _ConnectionStrObj.ConnectionString))
+                using (DbConnection _DbConnection = (this._DbConnection == null) ? DBMS.CreateDbConnection(_ConnectionStrObj.DBType, _ConnectionStrObj.ConnectionString) : null)
                 {
-                    _DbConnection.Open();
+                    if (_DbConnection != null) _DbConnection.Open();
 
-                    using (DbCommand _DbCmd = _DbConnection.CreateCommand())
+                    using (DbCommand _DbCmd = (_DbConnection ?? this._DbConnection).CreateCommand())
                     {
+                        _DbCmd.Transaction = _DbTransaction;
                         _DbCmd.CommandText = SqlCommandText;
 
                         if (_ConnectionStrObj.SupportsTimeouts)
@@ -155,12 +161,13 @@ namespace Valnotia
             DBRetVal _DBRet = new DBRetVal();
             try
             {
-                using (DbConnection _DbConnection = DBMS.CreateDbConnection(_ConnectionStrObj.DBType, _ConnectionStrObj.ConnectionString))
+                using (DbConnection _DbConnection = (this._DbConnection == null) ? DBMS.CreateDbConnection(_ConnectionStrObj.DBType, _ConnectionStrObj.ConnectionString) : null)
                 {
-                    _DbConnection.Open();
+                    if (_DbConnection != null) _DbConnection.Open();
 
-                    using (DbCommand _DbCmd = _DbConnection.CreateCommand())
+                    using (DbCommand _DbCmd = (_DbConnection ?? this._DbConnection).CreateCommand())
                     {
+                        _DbCmd.Transaction = _DbTransaction;
                         _DbCmd.CommandText = SqlText;
 
                         if (_ConnectionStrObj.SupportsTimeouts)
@@ -190,12 +197,13 @@ namespace Valnotia
             DBRetVal _DBRet = new DBRetVal();
             try
             {
-                using (DbConnection _DbConnection = DBMS.CreateDbConnection(_ConnectionStrObj.DBType, _ConnectionStrObj.ConnectionString))
+                using (DbConnection _DbConnection = (this._DbConnection == null) ? DBMS.CreateDbConnection(_ConnectionStrObj.DBType, _ConnectionStrObj.ConnectionString) : null)
                 {
-                    _DbConnection.Open();
+                    if (_DbConnection != null) _DbConnection.Open();
 
-                    using (DbCommand _DbCmd = _DbConnection.CreateCommand())
+                    using (DbCommand _DbCmd = (_DbConnection ?? this._DbConnection).CreateCommand())
                     {
+                        _DbCmd.Transaction = _DbTransaction;
                         _DbCmd.CommandText = SqlText;
                         if (_ConnectionStrObj.SupportsTimeouts)
                             _DbCmd.CommandTimeout = (int)_ConnectionStrObj.Timeouts.CommandTimeout;
@@ -228,12 +236,13 @@ namespace Valnotia
             DBRetVal _DBRet = new DBRetVal();
             try
             {
-                using (DbConnection _DbConnection = DBMS.CreateDbConnection(_ConnectionStrObj.DBType, _ConnectionStrObj.ConnectionString))
+                using (DbConnection _DbConnection = (this._DbConnection == null) ? DBMS.CreateDbConnection(_ConnectionStrObj.DBType, _ConnectionStrObj.ConnectionString) : null)
                 {
-                    _DbConnection.Open();
+                    if (_DbConnection != null) _DbConnection.Open();
 
-                    using (DbCommand _DbCmd = _DbConnection.CreateCommand())
+                    using (DbCommand _DbCmd = (_DbConnection ?? this._DbConnection).CreateCommand())
                     {
+                        _DbCmd.Transaction = _DbTransaction;
                         _DbCmd.CommandText = SqlText;
 
                         if (_ConnectionStrObj.SupportsTimeouts)
@@ -271,12 +280,13 @@ namespace Valnotia
             DBRetVal _DBRet = new DBRetVal();
             try
             {
-                using (DbConnection _DbConnection = DBMS.CreateDbConnection(_ConnectionStrObj.DBType, _ConnectionStrObj.ConnectionString))
+                using (DbConnection _DbConnection = (this._DbConnection == null) ? DBMS.CreateDbConnection(_ConnectionStrObj.DBType, _ConnectionStrObj.ConnectionString) : null)
                 {
-                    _DbConnection.Open();
+                    if (_DbConnection != null) _DbConnection.Open();
 
-                    using (DbCommand _DbCmd = _DbConnection.CreateCommand())
+                    using (DbCommand _DbCmd = (_DbConnection ?? this._DbConnection).CreateCommand())
                     {
+                        _DbCmd.Transaction = _DbTransaction;
                         _DbCmd.CommandText = SqlText;
 
                         if (_ConnectionStrObj.SupportsTimeouts)
@@ -309,23 +319,33 @@ namespace Valnotia
         /// <remarks>if your passing queries to change commit functionally do not pass them below in a TransactionStep.</remarks>
         public DBRetVal StartTransaction(TransactionStep[] transactionSteps)
         {
-            // Each step receives the previous step's DBRetVal and a DB built on the same
-            // connection object; the first step gets a fresh DBRetVal. The loop stops at the first
+            // Each step receives the previous step's DBRetVal and a DB built on one open
+            // connection; the first step gets a fresh DBRetVal. The loop stops at the first
             // result that reports ErrorOccured and returns it, otherwise it returns the last
             // step's result. An empty array returns the fresh DBRetVal, while a null array or a
             // step that throws yields an error DBRetVal.
             DBRetVal _DBRet = new DBRetVal();
             try
             {
-                // subDB shares _ConnectionStrObj, so each call a step makes on it opens its own
-                // connection with the same settings.
-                DB subDB = new DB(_ConnectionStrObj);
-
-                foreach (TransactionStep transactionStep in transactionSteps)
+                // Every call a step makes on subDB runs in the one transaction, which is committed
+                // only when no step reports an error; disposed uncommitted, it rolls them all back.
+                using (DbConnection _DbConnection = DBMS.CreateDbConnection(_ConnectionStrObj.DBType, _ConnectionStrObj.ConnectionString))
                 {
-                    _DBRet = transactionStep(_DBRet, subDB);
-                    if (_DBRet.ErrorOccured)
-                        break;
+                    _DbConnection.Open();
+                    using (DbTransaction _DbTransaction = _DbConnection.BeginTransaction())
+                    {
+                        DB subDB = new DB(_DbConnection) { _ConnectionStrObj = _ConnectionStrObj, _DbTransaction = _DbTransaction };
+
+                        foreach (TransactionStep transactionStep in transactionSteps)
+                        {
+                            _DBRet = transactionStep(_DBRet, subDB);
+                            if (_DBRet.ErrorOccured)
+                                break;
+                        }
+
+                        if (!_DBRet.ErrorOccured)
+                            _DbTransaction.Commit();
+                    }
                 }
             }
             catch (Exception Ex)
