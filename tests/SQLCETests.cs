@@ -42,6 +42,17 @@ namespace Valnotia.Tests
             bool bExists;
             Assert.False(SQLCETable.TableExists(credential, "Orders", out bExists).ErrorOccured);
             Assert.True(bExists);
+
+            string bare = "valnotia-" + Guid.NewGuid().ToString("N") + ".sdf";
+            try
+            {
+                Assert.False(SQLCEDatabase.DatabaseCreate(new SQLCECredential(bare)).ErrorOccured);
+                Assert.True(File.Exists(bare));
+            }
+            finally
+            {
+                File.Delete(bare);
+            }
         }
 
         [Fact]
@@ -95,9 +106,20 @@ namespace Valnotia.Tests
         }
 
         [Fact]
-        public void DatabaseVerify_PassesASoundFile_AndFailsOneThatIsNoDatabase()
+        public void DatabaseVerify_PassesASoundFile_AndFailsACorruptOneOrOneThatIsNoDatabase()
         {
-            Assert.False(SQLCEDatabase.DatabaseVerify(Created("app.sdf")).ErrorOccured);
+            SQLCECredential credential = Created("app.sdf");
+            Run(credential, "CREATE TABLE Orders (Id INTEGER)");
+            Run(credential, "INSERT INTO Orders VALUES (7)");
+            Assert.False(SQLCEDatabase.DatabaseVerify(credential).ErrorOccured);
+
+            // The table's page, after the schema's, is overwritten.
+            using (FileStream stream = new FileStream(credential.DataSource, FileMode.Open))
+            {
+                stream.Seek(4096, SeekOrigin.Begin);
+                stream.Write(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }, 0, 8);
+            }
+            Assert.Equal("Database File is corrupt", SQLCEDatabase.DatabaseVerify(credential).ErrorMsg);
 
             File.WriteAllText(_Folder.File("text.sdf"), new string('x', 4096));
             DBError error = SQLCEDatabase.DatabaseVerify(new SQLCECredential(_Folder.File("text.sdf")));

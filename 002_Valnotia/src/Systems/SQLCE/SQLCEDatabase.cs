@@ -44,9 +44,10 @@ namespace Valnotia.Systems.SQLCE
 
 
             // Creates the folder before the engine call; for example 'C:\Data\app.sdf' gives
-            // 'C:\Data'. Directory.CreateDirectory also builds any missing parent folders.
+            // 'C:\Data'. Directory.CreateDirectory also builds any missing parent folders. A bare
+            // file name has no folder part and goes to the current folder.
             string strPth = Path.GetDirectoryName(credential.DataSource);
-            if (!Directory.Exists(strPth)) Directory.CreateDirectory(strPth);
+            if (!string.IsNullOrEmpty(strPth) && !Directory.Exists(strPth)) Directory.CreateDirectory(strPth);
 
             bool bExist = false;
             DatabaseExists(credential, out bExist);
@@ -172,8 +173,8 @@ namespace Valnotia.Systems.SQLCE
             return dbErr;
         }
         /// <summary>
-        /// Runs SqlCeEngine.Verify against an existing file. The outcome reaches the caller only
-        /// through a thrown SqlCeException, mapped the same way as in the other engine methods.
+        /// Runs SqlCeEngine.Verify against an existing file. A file the engine finds corrupt gives
+        /// an error, and a thrown SqlCeException is mapped the same way as in the other engine methods.
         /// </summary>
         public static DBError DatabaseVerify(IConnectDb credential)
         {
@@ -189,7 +190,7 @@ namespace Valnotia.Systems.SQLCE
                     SqlCeEngine eng = new SqlCeEngine(credential.ConnectionString);
                     using (eng)
                     {
-                        eng.Verify();
+                        if (!eng.Verify()) dbErr = DBError.Create("Database File is corrupt");
                     }
                 }
                 catch (SqlCeException ex)
