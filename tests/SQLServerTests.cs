@@ -97,6 +97,21 @@ namespace Valnotia.Tests
         }
 
         [Fact]
+        public void RegKey_BinaryValue_ReadsBackAsWritten()
+        {
+            const string key = "ValnotiaTests";
+            try
+            {
+                Assert.True(RegKey.SetKey(key, "Bytes", new byte[] { 1, 2, 250 }));
+                Assert.Equal(new byte[] { 1, 2, 250 }, RegKey.GetKey(key, "Bytes"));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\" + key);
+            }
+        }
+
+        [Fact]
         public void SplitServerOrServerNInstance_TakesServerAndOptionalInstance()
         {
             string Server, Instance;

@@ -87,7 +87,7 @@ namespace Valnotia
             }
         }
         /// <summary>
-        /// The finalizer and Dispose both only clear the field.
+        /// The finalizer only clears the field; Dispose also closes the key.
         /// </summary>
         ~RegKey()
         {
@@ -136,15 +136,19 @@ namespace Valnotia
         }
 
         /// <summary>
-        /// Reads the value as text and turns each character into one byte by parsing it as a
-        /// number, so "123" gives {1, 2, 3}. A character that is not a digit makes the parse throw,
-        /// and the result is then null, as it is for a missing value.
+        /// A binary value comes back as it is stored. Any other value is read as text and each
+        /// character turned into one byte by parsing it as a number, so "123" gives {1, 2, 3}. A
+        /// character that is not a digit makes the parse throw, and the result is then null, as it
+        /// is for a missing value.
         /// </summary>
         internal byte[] GetVal(String strKeyValue)
         {
             byte[] outValue = null;
             try
             {
+                if (_RegKey != null && _RegKey.GetValue(strKeyValue) is byte[])
+                    return (byte[])_RegKey.GetValue(strKeyValue);
+
                 String _Obj = GetVal<String>(strKeyValue, String.Empty);
                 if (!String.IsNullOrEmpty(_Obj))
                 {
@@ -371,8 +375,8 @@ namespace Valnotia
         }
 
         /// <summary>
-        /// _disposed makes repeated calls harmless; both the disposing and finalizing paths only
-        /// clear the field.
+        /// _disposed makes repeated calls harmless; the disposing path closes the key, and both
+        /// paths clear the field.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -380,6 +384,7 @@ namespace Valnotia
             {
                 if (disposing)
                 {
+                    if (_RegKey != null) _RegKey.Close();
                 }
                 _RegKey = null;
                 this._disposed = true;
