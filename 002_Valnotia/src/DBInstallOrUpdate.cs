@@ -63,13 +63,15 @@ namespace Valnotia
         }
 
         /// <summary>
-        /// Registers the given resource under the name before the script lists are read from it.
+        /// Registers the given resource under the name, in place of one already registered there,
+        /// before the script lists are read from it.
         /// </summary>
         public DBInstallOrUpdate(IConnectDb DBCredential, DBResource dbResource, string uniqueName, uint CurMajorVersion, uint CurMinorVersion, uint CurRevisionNumber, string VersioningTableName = "Versioning")
         {
             if (!DBCredential.IsValid ||
                 string.IsNullOrEmpty(uniqueName))
                 throw new ArgumentException("DBCredential or uniqueName is Invalid");
+            DBResources.DeleteDBResource(uniqueName);
             DBResources.AddDBResource(uniqueName, dbResource);
             ConstructorSetsPrivateMembers(DBCredential, uniqueName, CurMajorVersion, CurMinorVersion, CurRevisionNumber, VersioningTableName);
         }

@@ -368,6 +368,7 @@ namespace Valnotia.Systems.SQLServer
                 else
                     service = new ServiceController(serviceName, Server);
 
+                using (service)
                 if (service.Status != ServiceControllerStatus.Running)
                 {
                     // With a timeout of zero or less, Start is not awaited and true means only
@@ -422,6 +423,7 @@ namespace Valnotia.Systems.SQLServer
                     service = new ServiceController(serviceName, Server);
 
                 // A service already stopped counts as success with no action.
+                using (service)
                 if (service.Status != ServiceControllerStatus.Stopped)
                 {
                     service.Stop();
@@ -445,8 +447,9 @@ namespace Valnotia.Systems.SQLServer
         /// </summary>
         public static bool SQLServerServiceRestart(string ServerOrServerNInstance, int WaitTimeoutInSeconds)
         {
-            // Start is attempted only if the stop succeeded.
-            return SQLServerServiceStop(ServerOrServerNInstance, WaitTimeoutInSeconds) && SQLServerServiceStart(ServerOrServerNInstance, WaitTimeoutInSeconds);
+            // Start is attempted only if the stop succeeded. The stop is always awaited, even with
+            // a timeout of zero or less, since Start throws on a service that is still stopping.
+            return SQLServerServiceStop(ServerOrServerNInstance, (WaitTimeoutInSeconds > 0) ? WaitTimeoutInSeconds : int.MaxValue) && SQLServerServiceStart(ServerOrServerNInstance, WaitTimeoutInSeconds);
         }
 
         private static string EscapeSqlLiteral(string value)

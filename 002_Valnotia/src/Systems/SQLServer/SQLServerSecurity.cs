@@ -79,8 +79,10 @@ namespace Valnotia.Systems.SQLServer
                 SQLServerRole role;
                 foreach (System.Data.DataRow row in dbRetVal.GetDataTableRetVal().Rows)
                 {
-                    // Each role name from sys.server_principals must match a SQLServerRole member
-                    // exactly, or Enum.Parse throws and the whole call fails.
+                    // Only role names from sys.server_principals that match a SQLServerRole member
+                    // exactly are taken; user-defined server roles are skipped.
+                    if (!Enum.IsDefined(typeof(SQLServerRole), row["name"].ToString()))
+                        continue;
                     role = (SQLServerRole)Enum.Parse(typeof(SQLServerRole), row["name"].ToString());
                      roles.Add(role);
                 }
@@ -220,10 +222,9 @@ namespace Valnotia.Systems.SQLServer
                 hasOwnership = DatabasesOwnedByLogin(credential, LoginName, out databasesOwned);
             }
 
-            // The login is only dropped when the ownership list is null, which happens when the
-            // ownership query failed. A successful query yields an array, even an empty one, so
-            // the drop is skipped and the ownership result is returned instead.
-            if (databasesOwned == null)
+            // The login is dropped when it owns no databases, or when the ownership query failed
+            // and the list is null; a login that still owns databases is not dropped.
+            if (databasesOwned == null || databasesOwned.Length == 0)
             {
                 DB db = DB.Create(credential.DBMS.WithoutDatabase());
                 string sSQL = string.Format("DROP LOGIN [{0}]", EscapeIdentifier(LoginName));
@@ -231,7 +232,7 @@ namespace Valnotia.Systems.SQLServer
                 return dbRetVal;
             }
 
-            return hasOwnership;
+            return DBError.Create("Login still owns databases");
         }
 
         public static DBError LoginChangePassword(IConnectDb credential, string LoginName, string NewLoginPassword)
@@ -329,7 +330,7 @@ namespace Valnotia.Systems.SQLServer
 
         public static DBError DatabasesOwnedByLogin(IConnectDb credential, string LoginName, out string[] DatabasesOwned)
         {
-            // Null on failure, which LoginDrop relies on to decide whether to drop the login.
+            // Null on failure; LoginDrop then still tries to drop the login.
             DatabasesOwned = null;
 
             DBError dbErr = ValidationConsts.IsCredentialValid(credential, DBSystem.SQL_SERVER);
