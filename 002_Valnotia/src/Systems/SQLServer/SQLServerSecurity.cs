@@ -222,9 +222,10 @@ namespace Valnotia.Systems.SQLServer
                 hasOwnership = DatabasesOwnedByLogin(credential, LoginName, out databasesOwned);
             }
 
-            // The login is dropped when it owns no databases, or when the ownership query failed
-            // and the list is null; a login that still owns databases is not dropped.
-            if (databasesOwned == null || databasesOwned.Length == 0)
+            // The ownership list is null when the login owns no databases, since an empty result
+            // gives no table, or when the ownership query failed; the login is dropped then. A
+            // login that still owns databases is not dropped, and that is an error.
+            if (databasesOwned == null)
             {
                 DB db = DB.Create(credential.DBMS.WithoutDatabase());
                 string sSQL = string.Format("DROP LOGIN [{0}]", EscapeIdentifier(LoginName));
@@ -330,7 +331,8 @@ namespace Valnotia.Systems.SQLServer
 
         public static DBError DatabasesOwnedByLogin(IConnectDb credential, string LoginName, out string[] DatabasesOwned)
         {
-            // Null on failure; LoginDrop then still tries to drop the login.
+            // Null on failure or when the login owns no databases, which LoginDrop relies on to
+            // decide whether to drop the login.
             DatabasesOwned = null;
 
             DBError dbErr = ValidationConsts.IsCredentialValid(credential, DBSystem.SQL_SERVER);
@@ -354,8 +356,8 @@ namespace Valnotia.Systems.SQLServer
                 foreach (System.Data.DataRow row in dbRetVal.GetDataTableRetVal().Rows)
                     dbs.Add(row["name"].ToString());
 
-                // A successful query gives an array that may be empty; null means the query or
-                // validation failed.
+                // Only a result with rows is valid, so the array is never empty; null means no
+                // databases, or that the query or validation failed.
                 DatabasesOwned = dbs.ToArray();
             }
 
