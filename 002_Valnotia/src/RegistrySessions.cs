@@ -146,8 +146,9 @@ namespace Valnotia
             byte[] outValue = null;
             try
             {
-                if (_RegKey != null && _RegKey.GetValue(strKeyValue) is byte[])
-                    return (byte[])_RegKey.GetValue(strKeyValue);
+                Object Obj = (_RegKey != null) ? _RegKey.GetValue(strKeyValue) : null;
+                if (Obj is byte[])
+                    return (byte[])Obj;
 
                 String _Obj = GetVal<String>(strKeyValue, String.Empty);
                 if (!String.IsNullOrEmpty(_Obj))
