@@ -4,7 +4,7 @@ using Valnotia;
 using Valnotia.Systems;
 using Valnotia.Systems.Advantage;
 
-namespace _app {
+namespace app {
     class Program {
         static void Main(string[] args)
         {
