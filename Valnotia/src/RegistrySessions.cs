@@ -57,7 +57,7 @@ namespace Valnotia
 
             RegistryKeyPermissionCheck rw = RegistryKeyPermissionCheck.ReadSubTree;
             if (!bReadOnly)
-                rw = (bReadOnly) ? RegistryKeyPermissionCheck.ReadSubTree : RegistryKeyPermissionCheck.ReadWriteSubTree;
+                rw = RegistryKeyPermissionCheck.ReadWriteSubTree;
 
             // Read-only mode opens an existing key, which gives null when the key is absent. Write
             // mode creates the path if needed and opens it for writing. A root outside these three

@@ -21,7 +21,7 @@ namespace app {
 
             if (!ret.IsValid)
             {
-                Console.WriteLine((ret as DBError).ErrorMsg);
+                Console.WriteLine(ret.ErrorMsg);
             }
             else {
                 Console.WriteLine("Fetched successfully");

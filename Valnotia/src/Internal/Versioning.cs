@@ -231,9 +231,7 @@ namespace Valnotia.Internal
         /// <returns></returns>
         public object Clone()
         {
-            var Versioning = new Versioning(this._MajorVersion, this._MinorVersion, this._BuildNumber);
-
-            return Versioning;
+            return new Versioning(this._MajorVersion, this._MinorVersion, this._BuildNumber);
         }
         #endregion ICloneable Members
 

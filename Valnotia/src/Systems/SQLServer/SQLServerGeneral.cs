@@ -27,7 +27,7 @@ namespace Valnotia.Systems.SQLServer
             if (error.ErrorOccured == true)
                 return error;
 
-            int nVersion = 80;
+            int nVersion;
             DBError versionError = GetSQLServerVersion(credential, out nVersion);
             if (versionError.ErrorOccured == true)
                 return versionError;

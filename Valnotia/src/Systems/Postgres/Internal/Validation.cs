@@ -56,7 +56,7 @@ namespace Valnotia.Systems.Postgres.Internal
             char[] arrChars = TextToEvaluate.ToCharArray();
             for (int i = 0; i < arrChars.Length; i++)
             {
-                char theChar = (char)arrChars[i];
+                char theChar = arrChars[i];
                 bool bFound = TextToEvaluateWith.IndexOf(theChar) >= 0;
                 if (!bFound) return false;
             }
